@@ -77,7 +77,7 @@ namespace ObteZo.ModOrigin
         private static System.Collections.Generic.IEnumerable<MethodBase> TargetMethods()
         {
             foreach (var method in typeof(ItemDrop.ItemData)
-                .GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                .GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 if (method.Name != "GetTooltip" || method.ReturnType != typeof(string))
                 {
