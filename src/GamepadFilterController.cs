@@ -30,7 +30,7 @@ namespace ObteZo.ModOrigin
             {
                 tmpName.text = text;
             }
-            else if (legacyName != null && legacyName.text != text)
+            else if (tmpName == null && legacyName != null && legacyName.text != text)
             {
                 legacyName.text = text;
             }
