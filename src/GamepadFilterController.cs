@@ -74,7 +74,7 @@ namespace ObteZo.ModOrigin
         /// Patches every GetTooltip overload that returns a string and takes an ItemData, so all
         /// tooltip entry points get the source line whatever their exact signature.
         /// </summary>
-        private static System.Collections.Generic.IEnumerable<MethodBase> TargetMethods()
+        private static IEnumerable<MethodBase> TargetMethods()
         {
             foreach (var method in typeof(ItemDrop.ItemData)
                 .GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
